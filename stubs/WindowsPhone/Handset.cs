@@ -64,7 +64,7 @@ namespace WindowsPhone
             switch (words[0])
             {
                 case "tap": Tap(page, words[^1]); break;
-                case "select": Visible(page).OfType<ListBox>().First().SelectedIndex = int.Parse(words[^1]); break;
+                case "select": Select(page, words[^1]); break;
                 case "back": if (!Frame.GoBack()) Close(); break;
                 case "close": Close(); break;
                 default: Print("input: tap <text> | select <n> | back"); break;
@@ -87,6 +87,13 @@ namespace WindowsPhone
             if (button != null) button.OnClick();
             else if (item != null) item.OnClick();
             else Print("nothing to tap: " + text);
+        }
+
+        static void Select(PhoneApplicationPage page, string text)
+        {
+            var list = Visible(page).OfType<ListBox>().FirstOrDefault();
+            if (list != null && int.TryParse(text, out var index) && index >= 0 && index < list.Items.Count) list.SelectedIndex = index;
+            else Print("nothing to select: " + text);
         }
 
         // A step runs on the UI thread until the phone is idle; then the screen is shown.
