@@ -26,7 +26,7 @@ public static class TumblrServer
                 {
                     alt_sizes = photo.Select(file => new
                     {
-                        width = int.Parse(Path.GetFileNameWithoutExtension(file)[(file.LastIndexOf('_') + 1)..]),
+                        width = int.Parse(Path.GetFileNameWithoutExtension(file).Split('_')[^1]),
                         url = $"http://{request.Host}/{blog}/{Path.GetFileName(post)}/{file}"
                     }).OrderByDescending(size => size.width)
                 })

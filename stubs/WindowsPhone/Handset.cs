@@ -177,7 +177,7 @@ namespace WindowsPhone
         static IEnumerable<object> Visible(object element) =>
             element is UIElement { Visibility: Visibility.Collapsed } ? [] : Children(element).SelectMany(Visible).Prepend(element);
 
-        static string Screen()
+        string Screen()
         {
             var screen = new StringBuilder();
             foreach (var element in Visible(Application.Current.RootVisual))
@@ -186,7 +186,7 @@ namespace WindowsPhone
                 else if (element is ListBox list) for (var i = 0; i < list.Items.Count; i++) screen.AppendLine($"{i}: {Describe(list.Items[i].View)}");
                 else if (Describe(element) is string line) screen.AppendLine(line);
             }
-            if (Current.Frame.Content is PhoneApplicationPage { ApplicationBar: { IsVisible: true } bar })
+            if (Frame.Content is PhoneApplicationPage { ApplicationBar: { IsVisible: true } bar })
             {
                 screen.AppendLine("appbar: " + string.Join(" ", bar.Buttons.Cast<ApplicationBarMenuItem>().Select(b => $"[{b.Text}]")));
                 if (bar.IsMenuEnabled) screen.AppendLine("menu: " + string.Join(" ", bar.MenuItems.Cast<ApplicationBarMenuItem>().Select(m => m.Text)));
