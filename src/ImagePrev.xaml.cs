@@ -30,6 +30,7 @@ namespace LoveWallpapers
             Uri uri = new Uri(MyUrl, UriKind.Absolute);
 
             MyImage.ImageOpened += MyImage_ImageOpened;
+            MyImage.ImageFailed += MyImage_ImageFailed;
             MyImage.Source = new BitmapImage(uri);
 
             base.OnNavigatedTo(e);
@@ -40,6 +41,15 @@ namespace LoveWallpapers
             txtProgbarPlaylists.Visibility = Visibility.Collapsed;
             ProgBarPlaylists.IsIndeterminate = false;
             ProgBarPlaylists.Visibility = Visibility.Collapsed;
+        }
+
+        private void MyImage_ImageFailed(object sender, ExceptionRoutedEventArgs e)
+        {
+            txtProgbarPlaylists.Visibility = Visibility.Collapsed;
+            ProgBarPlaylists.IsIndeterminate = false;
+            ProgBarPlaylists.Visibility = Visibility.Collapsed;
+
+            MessageBox.Show(e.ErrorException.Message.ToString(), "Ошибка загрузки!", MessageBoxButton.OK);
         }
 
         private void ApplicationBarIconButton_Click(object sender, EventArgs e)
@@ -64,6 +74,14 @@ namespace LoveWallpapers
                             txtProgbarPlaylistsSave.Visibility = Visibility.Collapsed;
                             ProgBarPlaylistsSave.IsIndeterminate = false;
                             ProgBarPlaylistsSave.Visibility = Visibility.Collapsed;
+                        }
+                        else
+                        {
+                            txtProgbarPlaylistsSave.Visibility = Visibility.Collapsed;
+                            ProgBarPlaylistsSave.IsIndeterminate = false;
+                            ProgBarPlaylistsSave.Visibility = Visibility.Collapsed;
+
+                            MessageBox.Show(ex.Error.Message.ToString(), "Ошибка загрузки!", MessageBoxButton.OK);
                         }
                     };
                     wb.OpenReadAsync(new Uri(MyUrl, UriKind.Absolute));

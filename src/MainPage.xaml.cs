@@ -65,13 +65,13 @@ namespace LoveWallpapers
                         AudioList = new List<Photos>();
                         Photos chart = null;
 
-                        string sizeMin = "";
-                        string sizeMax = "";
-
                         for (int i = 0; i < jsonChart["response"]["posts"].Count(); i++)
                         {
                             for (int j = 0; j < jsonChart["response"]["posts"][i]["photos"].Count(); j++)
                             {
+                                string sizeMin = "";
+                                string sizeMax = "";
+
                                 for (int d = 0; d < jsonChart["response"]["posts"][i]["photos"][j]["alt_sizes"].Count(); d++)
                                 {
                                     if (jsonChart["response"]["posts"][i]["photos"][j]["alt_sizes"][d]["width"].ToString().ToString() == "480")
@@ -88,7 +88,8 @@ namespace LoveWallpapers
                                     Url480Img = sizeMax.ToString(),
                                     Url100Img = sizeMin.ToString(),
                                 };
-                                AudioList.Add(chart);
+                                if (sizeMax != "")
+                                    AudioList.Add(chart);
                             }
                         }
                         txtProgbarPlaylists.Visibility = Visibility.Collapsed;

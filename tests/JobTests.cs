@@ -75,6 +75,12 @@ public class JobTests : IDisposable
     public void ListsTheThumbnailOfEveryPhotoOfEveryPost()
     {
         Assert.Equal(MainPage + List("1/rose", "1/sky", "2/moon") + MainBar, Start());
+
+        // A photo without a 480 size is left out; one without a 100 size gets no thumbnail, not the one before it.
+        File.Delete(Path.Combine(folder, "wallpaperblog.example", "1/sky_480.jpg"));
+        File.Delete(Path.Combine(folder, "wallpaperblog.example", "2/moon_100.jpg"));
+        Assert.StartsWith(MainPage + List("1/rose") + "1: image  (failed", Do("tap refresh"));
+        Assert.Contains($"image {Blog}2/moon_480.jpg (opened)", Do("select 1"));
     }
 
     [Fact]
@@ -87,15 +93,21 @@ public class JobTests : IDisposable
     }
 
     [Fact]
-    public void SelectingAThumbnailPreviewsIts480Picture()
+    public async Task SelectingAThumbnailPreviewsIts480Picture()
     {
         Start();
 
         Assert.Equal($"== ImagePrev\nLOVE WALLPAPERS\npreview\nimage {Blog}1/sky_480.jpg (opened)\nappbar: [save]\n", Do("select 1"));
+
+        Do("back");
+        await tumblr.StopAsync();
+        var screen = Do("select 0");
+        Assert.StartsWith("MessageBox Ошибка загрузки!: ", screen);
+        Assert.DoesNotContain("(progress)", screen);
     }
 
     [Fact]
-    public void SaveWritesTheDownloadedPictureToThePhone()
+    public async Task SaveWritesTheDownloadedPictureToThePhone()
     {
         Start();
         Do("select 2");
@@ -107,6 +119,11 @@ public class JobTests : IDisposable
         Assert.Matches($@"/wallpapers{DateTime.Now.Year}_{DateTime.Now.Month}_\d+_\d+\.jpg$", saved);
         Assert.Equal("2/moon480", File.ReadAllText(saved));
         Assert.Contains("\nКартинка сохранена в галерею телефона!\n", screen);
+
+        await tumblr.StopAsync();
+        screen = Do("tap save");
+        Assert.StartsWith("MessageBox Ошибка загрузки!: ", screen);
+        Assert.DoesNotContain("(progress)", screen);
     }
 
     [Fact]

@@ -43,6 +43,11 @@ namespace System.Windows
 
     public class RoutedEventArgs : EventArgs { }
 
+    public class ExceptionRoutedEventArgs : RoutedEventArgs
+    {
+        public Exception ErrorException { get; internal set; }
+    }
+
     public static class MessageBox
     {
         // The phone's user answers OK at once.
@@ -124,7 +129,8 @@ namespace System.Windows.Controls
         ImageSource source;
         internal string State;
 
-        public event EventHandler<RoutedEventArgs> ImageOpened, ImageFailed;
+        public event EventHandler<RoutedEventArgs> ImageOpened;
+        public event EventHandler<ExceptionRoutedEventArgs> ImageFailed;
 
         // The bitmap is fetched over HTTP; its completion comes back on the UI thread.
         public ImageSource Source
@@ -139,7 +145,8 @@ namespace System.Windows.Controls
                 client.DownloadDataCompleted += (sender, e) =>
                 {
                     State = e.Error == null ? "opened" : "failed: " + e.Error.Message;
-                    (e.Error == null ? ImageOpened : ImageFailed)?.Invoke(this, new RoutedEventArgs());
+                    if (e.Error == null) ImageOpened?.Invoke(this, new RoutedEventArgs());
+                    else ImageFailed?.Invoke(this, new ExceptionRoutedEventArgs { ErrorException = e.Error });
                 };
                 client.DownloadDataAsync(bitmap.UriSource);
             }
