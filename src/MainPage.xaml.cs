@@ -18,24 +18,24 @@ namespace LoveWallpapers
 
     public partial class MainPage : PhoneApplicationPage
     {
-        WebClient m_wcGetAudio = null;
-        private List<Photos> AudioList;
+        WebClient m_wcGetPosts = null;
+        private List<Photos> PhotoList;
 
         public MainPage()
         {
             InitializeComponent();
         }
 
-        private void GetPlaylistData()
+        private void GetPostsData()
         {
-            if (m_wcGetAudio == null)
+            if (m_wcGetPosts == null)
             {
-                m_wcGetAudio = new WebClient();
-                m_wcGetAudio.DownloadStringCompleted += new DownloadStringCompletedEventHandler(m_wcGetAudio_DownloadStringCompleted);
+                m_wcGetPosts = new WebClient();
+                m_wcGetPosts.DownloadStringCompleted += new DownloadStringCompletedEventHandler(m_wcGetPosts_DownloadStringCompleted);
             }
             try
             {
-                m_wcGetAudio.DownloadStringAsync(new Uri(@"http://api.tumblr.com/v2/blog/wallpaperblog.example/posts?api_key=YOUR_API_KEY"));
+                m_wcGetPosts.DownloadStringAsync(new Uri(@"http://api.tumblr.com/v2/blog/wallpaperblog.example/posts?api_key=YOUR_API_KEY"));
             }
             catch (Exception ex)
             {
@@ -43,7 +43,7 @@ namespace LoveWallpapers
             }
         }
 
-        private void m_wcGetAudio_DownloadStringCompleted(object sender, DownloadStringCompletedEventArgs e)
+        private void m_wcGetPosts_DownloadStringCompleted(object sender, DownloadStringCompletedEventArgs e)
         {
             try
             {
@@ -59,43 +59,43 @@ namespace LoveWallpapers
 
                 if (e.Result != null)
                 {
-                    JObject jsonChart = JObject.Parse(e.Result);
-                    if (jsonChart["response"].HasValues == true)
+                    JObject jsonPosts = JObject.Parse(e.Result);
+                    if (jsonPosts["response"].HasValues == true)
                     {
-                        AudioList = new List<Photos>();
-                        Photos chart = null;
+                        PhotoList = new List<Photos>();
+                        Photos photo = null;
 
-                        for (int i = 0; i < jsonChart["response"]["posts"].Count(); i++)
+                        for (int i = 0; i < jsonPosts["response"]["posts"].Count(); i++)
                         {
-                            for (int j = 0; j < jsonChart["response"]["posts"][i]["photos"].Count(); j++)
+                            for (int j = 0; j < jsonPosts["response"]["posts"][i]["photos"].Count(); j++)
                             {
                                 string sizeMin = "";
                                 string sizeMax = "";
 
-                                for (int d = 0; d < jsonChart["response"]["posts"][i]["photos"][j]["alt_sizes"].Count(); d++)
+                                for (int d = 0; d < jsonPosts["response"]["posts"][i]["photos"][j]["alt_sizes"].Count(); d++)
                                 {
-                                    if (jsonChart["response"]["posts"][i]["photos"][j]["alt_sizes"][d]["width"].ToString().ToString() == "480")
+                                    if (jsonPosts["response"]["posts"][i]["photos"][j]["alt_sizes"][d]["width"].ToString().ToString() == "480")
                                     {
-                                        sizeMax = jsonChart["response"]["posts"][i]["photos"][j]["alt_sizes"][d]["url"].ToString();
+                                        sizeMax = jsonPosts["response"]["posts"][i]["photos"][j]["alt_sizes"][d]["url"].ToString();
                                     }
-                                    if (jsonChart["response"]["posts"][i]["photos"][j]["alt_sizes"][d]["width"].ToString().ToString() == "100")
+                                    if (jsonPosts["response"]["posts"][i]["photos"][j]["alt_sizes"][d]["width"].ToString().ToString() == "100")
                                     {
-                                        sizeMin = jsonChart["response"]["posts"][i]["photos"][j]["alt_sizes"][d]["url"].ToString();
+                                        sizeMin = jsonPosts["response"]["posts"][i]["photos"][j]["alt_sizes"][d]["url"].ToString();
                                     }
                                 }
-                                chart = new Photos()
+                                photo = new Photos()
                                 {
                                     Url480Img = sizeMax.ToString(),
                                     Url100Img = sizeMin.ToString(),
                                 };
                                 if (sizeMax != "")
-                                    AudioList.Add(chart);
+                                    PhotoList.Add(photo);
                             }
                         }
                         txtProgbarPlaylists.Visibility = Visibility.Collapsed;
                         ProgBarPlaylists.IsIndeterminate = false;
                         ProgBarPlaylists.Visibility = Visibility.Collapsed;
-                        mlstb.ItemsSource = AudioList;
+                        mlstb.ItemsSource = PhotoList;
                     }
                 }
             }
@@ -129,7 +129,7 @@ namespace LoveWallpapers
         private void ApplicationBarIconButton_Click(object sender, EventArgs e)
         {
             mlstb.ItemsSource = null;
-            GetPlaylistData();
+            GetPostsData();
         }
 
         private void PhoneApplicationPage_Loaded(object sender, RoutedEventArgs e)
@@ -138,7 +138,7 @@ namespace LoveWallpapers
             ProgBarPlaylists.IsIndeterminate = true;
             ProgBarPlaylists.Visibility = Visibility.Visible;
 
-            GetPlaylistData();
+            GetPostsData();
         }
     }
 }
