@@ -24,7 +24,7 @@ namespace LoveWallpapers
             var query = NavigationContext.QueryString;
             if (query.ContainsKey("url"))
             {
-                MyUrl = query["url"].ToString();
+                MyUrl = query["url"];
             }
 
             Uri uri = new Uri(MyUrl, UriKind.Absolute);
@@ -49,7 +49,7 @@ namespace LoveWallpapers
             ProgBarPlaylists.IsIndeterminate = false;
             ProgBarPlaylists.Visibility = Visibility.Collapsed;
 
-            MessageBox.Show(e.ErrorException.Message.ToString(), "Ошибка загрузки!", MessageBoxButton.OK);
+            MessageBox.Show(e.ErrorException.Message, "Ошибка загрузки!", MessageBoxButton.OK);
         }
 
         private void ApplicationBarIconButton_Click(object sender, EventArgs e)
@@ -81,7 +81,7 @@ namespace LoveWallpapers
                             ProgBarPlaylistsSave.IsIndeterminate = false;
                             ProgBarPlaylistsSave.Visibility = Visibility.Collapsed;
 
-                            MessageBox.Show(ex.Error.Message.ToString(), "Ошибка загрузки!", MessageBoxButton.OK);
+                            MessageBox.Show(ex.Error.Message, "Ошибка загрузки!", MessageBoxButton.OK);
                         }
                     };
                     wb.OpenReadAsync(new Uri(MyUrl, UriKind.Absolute));
@@ -92,7 +92,7 @@ namespace LoveWallpapers
                 ProgBarPlaylistsSave.IsIndeterminate = false;
                 ProgBarPlaylistsSave.Visibility = Visibility.Collapsed;
 
-                MessageBox.Show(ex.Message.ToString(), "Ошибка!", MessageBoxButton.OK);
+                MessageBox.Show(ex.Message, "Ошибка!", MessageBoxButton.OK);
             }
         }
 

@@ -39,7 +39,7 @@ namespace LoveWallpapers
             }
             catch (Exception ex)
             {
-                MessageBox.Show(ex.Message.ToString(), "Ошибка!", MessageBoxButton.OK);
+                MessageBox.Show(ex.Message, "Ошибка!", MessageBoxButton.OK);
             }
         }
 
@@ -53,17 +53,16 @@ namespace LoveWallpapers
                     ProgBarPlaylists.IsIndeterminate = false;
                     ProgBarPlaylists.Visibility = Visibility.Collapsed;
 
-                    MessageBox.Show(e.Error.Message.ToString(), "Ошибка загрузки!", MessageBoxButton.OK);
+                    MessageBox.Show(e.Error.Message, "Ошибка загрузки!", MessageBoxButton.OK);
                     return;
                 }
 
                 if (e.Result != null)
                 {
                     JObject jsonPosts = JObject.Parse(e.Result);
-                    if (jsonPosts["response"].HasValues == true)
+                    if (jsonPosts["response"].HasValues)
                     {
                         PhotoList = new List<Photos>();
-                        Photos photo = null;
 
                         for (int i = 0; i < jsonPosts["response"]["posts"].Count(); i++)
                         {
@@ -74,19 +73,19 @@ namespace LoveWallpapers
 
                                 for (int d = 0; d < jsonPosts["response"]["posts"][i]["photos"][j]["alt_sizes"].Count(); d++)
                                 {
-                                    if (jsonPosts["response"]["posts"][i]["photos"][j]["alt_sizes"][d]["width"].ToString().ToString() == "480")
+                                    if (jsonPosts["response"]["posts"][i]["photos"][j]["alt_sizes"][d]["width"].ToString() == "480")
                                     {
                                         sizeMax = jsonPosts["response"]["posts"][i]["photos"][j]["alt_sizes"][d]["url"].ToString();
                                     }
-                                    if (jsonPosts["response"]["posts"][i]["photos"][j]["alt_sizes"][d]["width"].ToString().ToString() == "100")
+                                    if (jsonPosts["response"]["posts"][i]["photos"][j]["alt_sizes"][d]["width"].ToString() == "100")
                                     {
                                         sizeMin = jsonPosts["response"]["posts"][i]["photos"][j]["alt_sizes"][d]["url"].ToString();
                                     }
                                 }
-                                photo = new Photos()
+                                Photos photo = new Photos()
                                 {
-                                    Url480Img = sizeMax.ToString(),
-                                    Url100Img = sizeMin.ToString(),
+                                    Url480Img = sizeMax,
+                                    Url100Img = sizeMin,
                                 };
                                 if (sizeMax != "")
                                     PhotoList.Add(photo);
@@ -101,7 +100,7 @@ namespace LoveWallpapers
             }
             catch (Exception ex)
             {
-                MessageBox.Show(ex.Message.ToString(), "Ошибка!", MessageBoxButton.OK);
+                MessageBox.Show(ex.Message, "Ошибка!", MessageBoxButton.OK);
             }
         }
 
@@ -118,7 +117,7 @@ namespace LoveWallpapers
             // Здесь получаем выбранные данные
             var item = mlstb.SelectedItem as Photos;
 
-            NavigationService.Navigate(new Uri("/ImagePrev.xaml?url=" + item.Url480Img.ToString(), UriKind.Relative));
+            NavigationService.Navigate(new Uri("/ImagePrev.xaml?url=" + item.Url480Img, UriKind.Relative));
         }
 
         private void ApplicationBarMenuItem_Click(object sender, EventArgs e)
