@@ -61,13 +61,13 @@ namespace LoveWallpapers
                     ProgBarPlaylistsSave.Visibility = Visibility.Visible;
                 
                     WebClient wb = new WebClient();
-                    wb.OpenReadCompleted += delegate(object s, OpenReadCompletedEventArgs ex)
+                    wb.OpenReadCompleted += delegate(object s, OpenReadCompletedEventArgs args)
                     {
-                        if (ex.Error == null)
+                        if (args.Error == null)
                         {
                             MediaLibrary ml = new MediaLibrary();
                             DateTime dt = DateTime.Now;
-                            ml.SavePicture("wallpapers" + dt.Year.ToString() + "_" + dt.Month.ToString() + "_" + dt.Day.ToString() + "_" + dt.Hour.ToString() + dt.Minute.ToString() + dt.Second.ToString(), ex.Result);
+                            ml.SavePicture("wallpapers" + dt.Year.ToString() + "_" + dt.Month.ToString() + "_" + dt.Day.ToString() + "_" + dt.Hour.ToString() + dt.Minute.ToString() + dt.Second.ToString(), args.Result);
 
                             txtSave.Visibility = Visibility.Visible;
 
@@ -81,7 +81,7 @@ namespace LoveWallpapers
                             ProgBarPlaylistsSave.IsIndeterminate = false;
                             ProgBarPlaylistsSave.Visibility = Visibility.Collapsed;
 
-                            MessageBox.Show(ex.Error.Message, "Ошибка загрузки!", MessageBoxButton.OK);
+                            MessageBox.Show(args.Error.Message, "Ошибка загрузки!", MessageBoxButton.OK);
                         }
                     };
                     wb.OpenReadAsync(new Uri(MyUrl, UriKind.Absolute));
